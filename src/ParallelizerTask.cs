@@ -45,10 +45,10 @@ namespace Timberborn.Multithreading
       // Exactly one of _singleTask and _loopTask is set, which decides whether the loop argument
       // is shown.
       Type declaringType = _singleTask != null ? _singleTask.Method.DeclaringType : _loopTask.Method.DeclaringType;
-      string str = _singleTask != null ? _singleTask.Method.Name : $"{_loopTask.Method.Name} ({_loopArgument})";
+      string taskName = _singleTask != null ? _singleTask.Method.Name : $"{_loopTask.Method.Name} ({_loopArgument})";
       // The creation timestamp comes from the same Stopwatch clock as the log ticks, so their
       // difference gives time spent queued.
-      return $"{declaringType}.{str} (created at {_creationTimestamp.ToString("N", format)})";
+      return $"{declaringType}.{taskName} (created at {_creationTimestamp.ToString("N", format)})";
     }
   }
 }
